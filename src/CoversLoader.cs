@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+public static class CoversLoader
+{
+    public static Sprite GetBookCover(int _bookid)
+    {
+        return GameController.instance.BookCovers[_bookid];
+    }
+}

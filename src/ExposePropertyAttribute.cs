@@ -1,0 +1,5 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Property)]
+public class ExposePropertyAttribute : Attribute
+{}

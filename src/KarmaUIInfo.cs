@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using LockedVar;
+
+public class KarmaUIInfo
+{
+    public string KarmaVariable;
+
+    public Image KarmaImg;
+    public Sprite[] States;
+
+    public int GoodBorder;
+    public int BadBorder;
+
+    public int TopLimit;
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+using System;
+using UnityEngine.UI;
+using PELROBEX_Common.Extensions;
+
+public class UINearestBookTimer {
+
+	public bool WaitingUserExitBook;
+
+	public float CheckTimer;
+
+	public DateTime UpdateTime;
+
+	public Text TxtComp;
+
+}
