@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System;
 using Newtonsoft.Json;
-using Calrilor.Analytics;
 
 public class BookController : MonoBehaviour
 {

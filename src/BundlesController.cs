@@ -5,9 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
-using Articy.Models_;
-using Articy.Models_.ObjectTypes;
-using Articy.Models_.ObjectTypes.Story;
 using Newtonsoft.Json;
 
 public class BundlesController : MonoBehaviour {

@@ -5,6 +5,6 @@ public static class CoversLoader
 {
     public static Sprite GetBookCover(int _bookid)
     {
-        return GameController.instance.BookCovers[_bookid];
+        return GameController.instance.MenuUI.BookCovers[_bookid];
     }
 }

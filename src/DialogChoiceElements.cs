@@ -4,8 +4,6 @@
  * and shrinks its button, and Choose releases it, which enlarges the button and calls its handler.
  * Destroy removes the buttons together with any linked objects.
  */
-using Articy.The_Lightkeepers_Revisited.GlobalVariables;
-using DevToDev.Analytics;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using PELROBEX_Common.Extensions;
 
 public class MainDynamicSlider : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Articy.TheSeedsOfTime;
 
 [System.Serializable]
 public class UIBookButtonSpritesData

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using PELROBEX_Common.Extensions;
 
 public class UINearestBookTimer {
 
