@@ -99,6 +99,7 @@ public static class MainScene
 
 		GameObject			slider_go = Go("Slider", content);
 		MainDynamicSlider	slider = slider_go.AddComponent<MainDynamicSlider>();
+		menu.SliderUI		= slider;
 		slider.RootGO		= slider_go;
 		slider.PlatesRoot	= Rt("Plates", slider_go.transform, 1080, 400);
 		slider.PlatePattern	= Rt("PlatePattern", slider.PlatesRoot, 1000, 400);

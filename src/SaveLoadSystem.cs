@@ -1,6 +1,7 @@
 /*
  * The player's save: one SaveLoadData kept as Newtonsoft JSON in the PlayerPrefs key "SaveData".
- * Init loads it, or on the first launch creates it whole, so every part of Data is set afterwards.
+ * It is read when the scene is built, or on the first launch made whole (Init adds the A/B groups
+ * once the catalogue is in), so every part of Data is set.
  * Besides plain access to Data it keeps the two premium currencies (and pushes them into an open
  * book), the per-book progress, the recent books row of the menu, the settings and the cloud copy.
  */
@@ -32,15 +33,30 @@ public class SaveLoadSystem : MonoBehaviour
 
     #region Load and save
 
+    private bool IsFirstLaunch;
+
+    /// <summary>
+    /// The save is read (or, on the first launch, made without A/B groups) as soon as the scene
+    /// is built: the store and the catalogue fetch read it before Init.
+    /// </summary>
+    void Awake()
+    {
+        if (!LoadSaved())
+        {
+            Data = CreateNewData();
+            IsFirstLaunch = true;
+        }
+    }
+
     /// <summary>
     /// Needs AB_Controller.Init first: a new save draws the player's A/B groups. A save written
     /// before A/B tests existed gets them all disabled.
     /// </summary>
     public void Init()
     {
-        if (!LoadSaved())
+        if (IsFirstLaunch)
         {
-            Data = CreateNewData();
+            Data.ABTestsData = AB_Controller.GenerateABUserDataOnFirstLaunch(false);
         }
         else if (Data.ABTestsData == null)
         {
@@ -94,7 +110,6 @@ public class SaveLoadSystem : MonoBehaviour
         _data.RecentBooks = new List<string>();
 
         _data.AdData = new AdLoadData();
-        _data.ABTestsData = AB_Controller.GenerateABUserDataOnFirstLaunch(false);
 
         _data.OffersData = new BOfferSLData();
         _data.OffersData.ActiveOffers = new List<BOfferGameData>();
@@ -146,6 +161,7 @@ public class SaveLoadSystem : MonoBehaviour
     public void ResetProgress()
     {
         Data = CreateNewData();
+        Data.ABTestsData = AB_Controller.GenerateABUserDataOnFirstLaunch(false);
         Save();
     }
 
@@ -181,12 +197,12 @@ public class SaveLoadSystem : MonoBehaviour
         Data.Currencies.Diamonds += _diamonds;
         Data.Currencies.Keys += _keys;
 
-        GameController.instance.BookC.SyncCurrenciesValues();
-
         if (_save)
         {
             Save();
         }
+
+        GameController.instance.BookC.SyncCurrenciesValues();
     }
 
     #endregion
@@ -255,19 +271,13 @@ public class SaveLoadSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// The first row of the menu, most recent book first. The catalogue fetch asks for it before
-    /// Init, so the save is read here when it is not loaded yet; with no save the row is empty.
+    /// The first row of the menu, most recent book first.
     /// </summary>
     public ServerGenreData GetRecentBooks()
     {
-        if (Data == null)
-        {
-            LoadSaved();
-        }
-
         ServerGenreData _genre = new ServerGenreData();
         _genre.ID = RecentBooksGenreID;
-        _genre.Books = (Data != null) ? new List<string>(Data.RecentBooks) : new List<string>();
+        _genre.Books = new List<string>(Data.RecentBooks);
         return _genre;
     }
 

@@ -22,7 +22,7 @@ namespace GooglePlayGames
         public void Authenticate(Action<bool> _callback)
         {
             UnityEngine.Debug.Log("[PlayGames] signed in");
-            _callback(true);
+            PluginCallbacks.NextFrame(() => _callback(true));
         }
 
         public void LoadCloudSave(Action<bool, string> _callback)

@@ -194,7 +194,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             var products = builder.Definitions.ConvertAll(_d => new Product(_d, new ProductMetadata(Price(_d))));
-            listener.OnInitialized(new Store(listener, new ProductCollection(products.ToArray())), new Extensions());
+            PluginCallbacks.NextFrame(() => listener.OnInitialized(new Store(listener, new ProductCollection(products.ToArray())), new Extensions()));
         }
 
         static decimal Price(ProductDefinition _definition)

@@ -67,17 +67,15 @@ static class Program
         string[] parts = path.Trim('/').Split('/');
         int status = 200;
         byte[] body = null;
-        string type = "application/octet-stream";
+        string type = "application/json";
         try
         {
             if (parts.Length == 3 && parts[0] == "www.content.example" && IsBuild(parts[1]) && parts[2] == "stories.json")
-            {
                 body = File.ReadAllBytes(Path.Combine(ContentDir, "stories.json"));
-                type = "application/json";
-            }
             else if (parts.Length >= 5 && parts[0] == "www.content.example" && parts[1] == "android" && IsBuild(parts[2]))
             {
                 body = ZipFolder(Path.Combine(ContentDir, "bundles", string.Join("/", parts, 3, parts.Length - 3)));
+                type = "application/zip";
             }
             else if (path == "/api.example/time.php")
             {
@@ -86,26 +84,21 @@ static class Program
                 type = "text/plain";
             }
             else if (parts[0] == "www.validator.example")
-            {
                 body = Encoding.UTF8.GetBytes("{\"result\":0,\"error\":\"receipt not valid\"}");
-                type = "application/json";
-            }
             if (body == null)
             {
                 status = 404;
                 body = Encoding.ASCII.GetBytes("not found");
-                type = "text/plain";
             }
         }
         catch (Exception e)
         {
             status = 500;
             body = Encoding.UTF8.GetBytes(e.Message);
-            type = "text/plain";
         }
         Console.WriteLine(DateTime.UtcNow.ToString("HH:mm:ss") + " " + request.HttpMethod + " " + request.Url.PathAndQuery + " -> " + status + " (" + body.Length + " bytes)");
         response.StatusCode = status;
-        response.ContentType = type;
+        response.ContentType = status == 200 ? type : "text/plain";
         response.ContentLength64 = body.Length;
         response.OutputStream.Write(body, 0, body.Length);
         response.Close();

@@ -57,8 +57,13 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
+        // Like Find, a child asked for by index comes into being when it does not exist (there are no prefab files).
         public Transform GetChild(int _index)
         {
+            while (children.Count <= _index)
+            {
+                new GameObject("Child" + children.Count).transform.Attach(this);
+            }
             return children[_index];
         }
 
