@@ -51,16 +51,6 @@ public static class MainScene
 		cam_go.AddComponent<Camera>();
 		cam_go.AddComponent<AudioListener>();
 
-		//  The book
-		GameObject			book_go = Go("Book", null);
-		BookController		book = book_go.AddComponent<BookController>();
-		book.BookID			= string.Empty;
-		book.FlowPlayer		= book_go.AddComponent<AJFlowPlayer>();
-		book.UIC			= book_go.AddComponent<UIController>();
-		book.BOffersC		= gc.BOffersC;
-		book.BC				= gc.BundlesC;
-		gc.BookC			= book;
-
 		//  The canvas and the menu
 		GameObject			canvas_go = Go("Canvas", null);
 		canvas_go.AddComponent<Canvas>();
@@ -142,6 +132,30 @@ public static class MainScene
 		Btn("VKButton", footer, menu.OpenVKPageFromFooter);
 		Btn("FBButton", footer, menu.OpenFBPageFromFooter);
 
+		//  The book, drawn over the menu and under its screens
+		GameObject			book_go = Go("Book", canvas);
+		BookController		book = book_go.AddComponent<BookController>();
+		book.BookID			= string.Empty;
+		book.FlowPlayer		= book_go.AddComponent<AJFlowPlayer>();
+		book.UIC			= book_go.AddComponent<UIController>();
+		//  Until the first book builds its screen from the bundle, the menu asks this one (IsOfferWindowShowed)
+		book.UIC.BookUI		= Go("BookUI", book_go.transform, false).AddComponent<UIBookInfo>();
+		book.BOffersC		= gc.BOffersC;
+		book.BC				= gc.BundlesC;
+		gc.BookC			= book;
+
+		//  Book preview
+		GameObject			prebook_go = Go("PreBookScreen", canvas, false);
+		menu.PreBookUI		= prebook_go.AddComponent<PreBookUIController>();
+		menu.PreBookUI.LastOpenedBook = string.Empty;
+		menu.PreBookUI.WindowGO = Go("Window", prebook_go.transform);
+		Transform			pre_win = menu.PreBookUI.WindowGO.transform;
+		Img("Cover", pre_win);
+		foreach (string label in new string[] { "Name", "Description", "ChapterDescription", "Progress" })
+			Txt(label, pre_win);
+		Txt("Text", Btn("ReadButton", pre_win, menu.PreBookUI.ReadButtonHandler));
+		Btn("CloseButton", pre_win, menu.PreBookUI.Close);
+
 		//  Shop
 		GameObject			shop_go = Go("ShopScreen", canvas, false);
 		menu.ShopUI			= shop_go.AddComponent<ShopUIController>();
@@ -157,31 +171,19 @@ public static class MainScene
 		Img("KeyIcon", item);
 		item.gameObject.SetActive(false);
 
-		//  Book preview
-		GameObject			prebook_go = Go("PreBookScreen", canvas, false);
-		menu.PreBookUI		= prebook_go.AddComponent<PreBookUIController>();
-		menu.PreBookUI.LastOpenedBook = string.Empty;
-		menu.PreBookUI.WindowGO = Go("Window", prebook_go.transform);
-		Transform			pre_win = menu.PreBookUI.WindowGO.transform;
-		Img("Cover", pre_win);
-		foreach (string label in new string[] { "Name", "Description", "ChapterDescription", "Progress" })
-			Txt(label, pre_win);
-		Txt("Text", Btn("ReadButton", pre_win, menu.PreBookUI.ReadButtonHandler));
-		Btn("CloseButton", pre_win, menu.PreBookUI.Close);
+		//  Sponsor and VIP windows (VIP opens over the sponsor screen)
+		GameObject			sponsor_go = Go("SponsorScreen", canvas, false);
+		menu.SponsorUI		= sponsor_go.AddComponent<SponsorScreenUIC>();
+		Transform			sponsor_win = Go("Window", sponsor_go.transform).transform;
+		Btn("SubscribeButton", sponsor_win, menu.SponsorUI.SubscribeHandler);
+		Btn("CloseButton", sponsor_win, () => menu.SponsorUI.Close(false));
 
-		//  VIP and sponsor windows
 		GameObject			vip_go = Go("VIPScreen", canvas, false);
 		menu.VIPUI			= vip_go.AddComponent<VIPSubscriptionUIC>();
 		Transform			vip_win = Go("Window", vip_go.transform).transform;
 		Txt("Price", vip_win);
 		Btn("SubscribeButton", vip_win, menu.VIPUI.SubscribeHandler);
 		Btn("CloseButton", vip_win, menu.VIPUI.Close);
-
-		GameObject			sponsor_go = Go("SponsorScreen", canvas, false);
-		menu.SponsorUI		= sponsor_go.AddComponent<SponsorScreenUIC>();
-		Transform			sponsor_win = Go("Window", sponsor_go.transform).transform;
-		Btn("SubscribeButton", sponsor_win, menu.SponsorUI.SubscribeHandler);
-		Btn("CloseButton", sponsor_win, () => menu.SponsorUI.Close(false));
 
 		//  Settings
 		GameObject			settings_go = Go("SettingsScreen", canvas);
