@@ -380,7 +380,7 @@ public class BookController : MonoBehaviour
 
 	public void CloseBook(bool _forced)
 	{
-		if (_forced)
+		if (_forced && LoadData != null)
 		{
 			if (LoadData.WasCurrentChapterPaid)
 			{

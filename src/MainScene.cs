@@ -140,6 +140,7 @@ public static class MainScene
 		book.UIC			= book_go.AddComponent<UIController>();
 		//  Until the first book builds its screen from the bundle, the menu asks this one (IsOfferWindowShowed)
 		book.UIC.BookUI		= Go("BookUI", book_go.transform, false).AddComponent<UIBookInfo>();
+		book.UIC.BookUI.RootTF = book.UIC.BookUI.transform;
 		book.BOffersC		= gc.BOffersC;
 		book.BC				= gc.BundlesC;
 		gc.BookC			= book;
