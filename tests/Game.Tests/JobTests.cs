@@ -168,6 +168,9 @@ public class JobTests
 		G.Prints("chapter_start {book_id=Paradise_1, chapter=Paradise_1-2");
 		G.Shows("res_keys \"1\"");
 		Assert.Equal(1, G.Saved().Currencies.Keys);
+		Assert.True(G.Until(() => G.GC.KeysC.IsKeysRecovering()));
+		G.Do("pause");
+		G.Prints("UTC: Ключи восстановлены / Можно читать дальше!");
 	}
 
 	[Fact]
