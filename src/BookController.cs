@@ -1713,7 +1713,7 @@ public class BookController : MonoBehaviour
 		}
 
 		_book_data.SetSnapshot(ESnapshotType.LastDialogPhrase, _snapshot);
-		SaveLoad.SetBookData(BookID, _book_data);
+		SaveLoad.SetBookData(_gdata.BookID, _book_data);
 	}
 
 	private void FinalizeOfferPurchase(BOfferGameData _gdata)

@@ -2422,6 +2422,7 @@ public class UIBookInfo : MonoBehaviour
             {
                 _total_chars_counter = _total_chars_count;
                 _textc.text = _whole_text;
+                WhildeTypeingText = false;
                 break;
             }
             if (_total_chars_count - _total_chars_counter < 5 && WhildeTypeingText)

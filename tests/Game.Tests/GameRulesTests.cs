@@ -151,6 +151,19 @@ public class GameRulesTests
 		Assert.Empty(G.Saved().OffersData.ActiveOffers);
 	}
 
+	[Fact]
+	public void OfferRecoveryAddsTheResourcesToTheBooksOneEntry()
+	{
+		G.ToBook();
+		G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		int before = G.Saved().Books.Find(b => b.ID == "Paradise_1").GetSnapshot(ESnapshotType.LastDialogPhrase).GlobalVariables["Currency.Good"];
+		G.Do("key X");
+		G.Shows("Покупка предложения восстановлена");
+		List<BookLoadData> books = G.Saved().Books.FindAll(b => b.ID == "Paradise_1");
+		Assert.Single(books);
+		Assert.Equal(before + 5, books[0].GetSnapshot(ESnapshotType.LastDialogPhrase).GlobalVariables["Currency.Good"]);
+	}
+
 	[Theory]
 	[InlineData(false, "0")]
 	[InlineData(true, "1")]

@@ -151,6 +151,13 @@ public class JobTests
 	{
 		G.ToBook();
 		G.Shows("Утро. Сад. Тишину нарушают чьи-то шаги.");
+		// 30 characters at 5 a frame: the typing ends exactly on the text's end, and one tap goes on.
+		G.Do("wait 1.5");
+		G.Do("tap ContinueHandlerWrapper");
+		G.Shows("Привет, Алекс! Я ждал(а) тебя.\"");
+		G.Do("wait 1.5");
+		G.Do("tap ContinueHandlerWrapper");
+		G.Shows("Кто ты и откуда знаешь моё имя?", 5f);
 		G.Read("EndChapterWindow", 1, 0, 1, 0);
 		string s = G.Screen();
 		Assert.Contains("Глава 1 пройдена!", s);
