@@ -155,7 +155,9 @@ namespace CodeStage.AntiCheat.Detectors
                 {
                     var request = new byte[48];
                     request[0] = 0x1B;
-                    await udp.SendAsync(request, new IPEndPoint(address, _port), cancel.Token);
+                    // Connected, so that a closed port's refusal comes back as an error at once.
+                    udp.Connect(new IPEndPoint(address, _port));
+                    await udp.SendAsync(request, cancel.Token);
                     byte[] reply = (await udp.ReceiveAsync(cancel.Token)).Buffer;
                     if (reply.Length < 48)
                     {

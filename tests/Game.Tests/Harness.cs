@@ -75,6 +75,16 @@ public static class G
 		}
 	}
 
+	/// A port that nothing listens on: the server stand-in not started.
+	static int ClosedPort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
 	static bool exitHook;
 	static readonly System.Collections.Generic.List<string> folders = new System.Collections.Generic.List<string>();
 
@@ -94,7 +104,7 @@ public static class G
 		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(_here), "..", ".."));
 	}
 
-	/// Starts the game as a fresh process would: a new (or the given) data folder, the settings, the main scene.
+	/// Starts the game as a fresh process would: a new (or the given) data folder, the settings (offline: the servers on a closed port), the main scene.
 	public static void Launch(bool _online = true, string _platform = null, string _fb_link = null, string _data = null, Action<SaveLoadData> _edit = null)
 	{
 		string servers = ServerUrl;
@@ -106,7 +116,7 @@ public static class G
 		}
 		Data = _data ?? NewFolder();
 		Environment.SetEnvironmentVariable("GAME_DATA", Data);
-		Environment.SetEnvironmentVariable("GAME_SERVERS", _online ? servers : null);
+		Environment.SetEnvironmentVariable("GAME_SERVERS", _online ? servers : "http://127.0.0.1:" + ClosedPort());
 		Environment.SetEnvironmentVariable("UNITY_PLATFORM", _platform);
 		Environment.SetEnvironmentVariable("FB_APP_LINK", _fb_link);
 		Scene(null);

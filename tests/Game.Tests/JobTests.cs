@@ -77,15 +77,17 @@ public class JobTests
 	public void NoConnectionShowsTheWindowThenRetryStartsTheGame()
 	{
 		G.Launch(_online: false);
-		G.Shows("Нет соединения");
+		G.Shows("Проверьте подключение к интернету.");
 		Assert.DoesNotContain("ChooseFirstStoryWindow", G.Screen());
+		// The player reads the window for a while: no check started before may still be running.
+		System.Threading.Thread.Sleep(2500);
+		Player.Frame();
+		G.Do("tap Canvas/NetworkErrorWindow/Button");
+		G.Shows("Подключение...");
+		G.Shows("Проверьте подключение к интернету.", 3f);
 		Environment.SetEnvironmentVariable("GAME_SERVERS", G.ServerUrl);
-		Assert.True(G.Until(() =>
-		{
-			if (G.Screen().Contains("Повторить") && !G.Screen().Contains("Подключение"))
-				G.Do("tap Canvas/NetworkErrorWindow/Button");
-			return G.Screen().Contains("С какой истории начнём?");
-		}), G.Screen());
+		G.Do("tap Canvas/NetworkErrorWindow/Button");
+		G.Shows("С какой истории начнём?");
 		Assert.DoesNotContain("NetworkErrorWindow", G.Screen());
 	}
 
