@@ -203,14 +203,24 @@ namespace UnityEngine
                 if (go.transform.parentT == null && Descend(go, parts, 0) is GameObject hit)
                     return hit;
             foreach (GameObject go in Engine.objects.ToArray())
-                if (go.activeInHierarchy && go.name == parts[parts.Length - 1] && PathOf(go).EndsWith("/" + _path))
-                    return go;
+                if (go.transform.parentT != null && Descend(go, parts, 0) is GameObject hit)
+                    return hit;
             return null;
+        }
+
+        // A path step is a name, or name[i]: the i-th (from 0) active child of that name.
+        static bool Fits(GameObject _go, string _step)
+        {
+            int b = _step.EndsWith("]") ? _step.LastIndexOf('[') : -1;
+            if (_go.name == _step || b < 0 || _go.name != _step.Substring(0, b) || _go.transform.parentT == null)
+                return _go.name == _step;
+            var same = _go.transform.parentT.children.Where(c => c.gameObject.name == _go.name && c.gameObject.activeInHierarchy).ToList();
+            return same.IndexOf(_go.transform).ToString() == _step.Substring(b + 1, _step.Length - b - 2);
         }
 
         static GameObject Descend(GameObject _go, string[] _parts, int _i)
         {
-            if (_go.name != _parts[_i] || !_go.activeInHierarchy)
+            if (!Fits(_go, _parts[_i]) || !_go.activeInHierarchy)
                 return null;
             if (_i == _parts.Length - 1)
                 return _go;
@@ -218,12 +228,6 @@ namespace UnityEngine
                 if (Descend(c.gameObject, _parts, _i + 1) is GameObject hit)
                     return hit;
             return null;
-        }
-
-        static string PathOf(GameObject _go)
-        {
-            Transform p = _go.transform.parentT;
-            return (p == null ? "" : PathOf(p.gameObject)) + "/" + _go.name;
         }
 
         // Sends a pointer event to the first object from _go upwards that has a handler for it, as the event system does.

@@ -69,7 +69,7 @@ namespace UnityEngine
         }
     }
 
-    // Makes an asset of the requested type from a file: text, blank named objects, empty prefabs, ScriptableObjects from JSON.
+    // Makes an asset of the requested type from a file: text, blank named objects, prefabs (a hierarchy path a line), ScriptableObjects from JSON.
     internal static class Assets
     {
         static readonly string[] images = { ".png", ".jpg", ".jpeg", ".psd", ".tga" };
@@ -105,6 +105,14 @@ namespace UnityEngine
             {
                 var go = new GameObject(_name);
                 go.isPrefab = true;
+                // A line of the file is a hierarchy path: the last name a new child, the missing parents made as Find makes them.
+                foreach (string line in new TextAsset { data = _bytes() }.text.Split('\n'))
+                {
+                    string path = line.Trim();
+                    int cut = path.LastIndexOf('/');
+                    if (path != "")
+                        new GameObject(path.Substring(cut + 1)).transform.Attach(cut < 0 ? go.transform : go.transform.Find(path.Substring(0, cut)));
+                }
                 return go;
             }
             if (_type == typeof(Object))

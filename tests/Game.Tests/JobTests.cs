@@ -1,6 +1,7 @@
 // One test per job, driven through the main scene built by the start, as a player drives it.
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -48,7 +49,13 @@ public class JobTests
 	[Fact]
 	public void ShopAndVIPOpenWithStorePrices()
 	{
-		G.ToMenu();
+		G.ToBook();
+		Transform plate = GameObject.Find("PremiumResPlate").transform;
+		Assert.Equal(2, Enumerable.Range(0, plate.childCount).Count(i => plate.GetChild(i).name == "plus_icon"));
+		G.Do("tap PremiumResPlate/plus_icon[1]/OpenShopInBookWrapper(Clone)");
+		G.Shows("ShopScreen\n    Title \"Алмазы\"");
+		Assert.Contains("Сундук алмазов", G.Screen());
+		G.Do("tap Canvas/ShopScreen/CloseButton");
 		G.Do("tap Canvas/TopBlock/Root/Keys/PlusButton");
 		G.Shows("ShopScreen");
 		Assert.Contains("Связка ключей", G.Screen());
