@@ -211,10 +211,13 @@ namespace UnityEngine
         // A path step is a name, or name[i]: the i-th (from 0) active child of that name.
         static bool Fits(GameObject _go, string _step)
         {
+            if (_go.name == _step)
+                return true;
             int b = _step.EndsWith("]") ? _step.LastIndexOf('[') : -1;
-            if (_go.name == _step || b < 0 || _go.name != _step.Substring(0, b) || _go.transform.parentT == null)
-                return _go.name == _step;
-            var same = _go.transform.parentT.children.Where(c => c.gameObject.name == _go.name && c.gameObject.activeInHierarchy).ToList();
+            Transform p = _go.transform.parentT;
+            if (b < 0 || p == null || _go.name != _step.Substring(0, b))
+                return false;
+            var same = p.children.Where(c => c.gameObject.name == _go.name && c.gameObject.activeInHierarchy).ToList();
             return same.IndexOf(_go.transform).ToString() == _step.Substring(b + 1, _step.Length - b - 2);
         }
 
