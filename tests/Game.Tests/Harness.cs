@@ -38,9 +38,7 @@ public static class G
 			string content = Path.Combine(Root(), "stubs", "Server", "content");
 			for (int attempt = 0; attempt < 5; attempt++)
 			{
-				var l = new TcpListener(IPAddress.Loopback, 0);
-				l.Start();
-				int port = ((IPEndPoint)l.LocalEndpoint).Port;
+				int port = ClosedPort();
 				try
 				{
 					new UdpClient(new IPEndPoint(IPAddress.Loopback, port)).Dispose();
@@ -48,10 +46,6 @@ public static class G
 				catch (SocketException)
 				{
 					continue;
-				}
-				finally
-				{
-					l.Stop();
 				}
 				var psi = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
@@ -75,7 +69,7 @@ public static class G
 		}
 	}
 
-	/// A port that nothing listens on: the server stand-in not started.
+	/// A port that nothing listens on (for TCP): the server stand-in not started, or about to be.
 	static int ClosedPort()
 	{
 		var l = new TcpListener(IPAddress.Loopback, 0);
