@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityQuickSheet
@@ -14,10 +15,10 @@ namespace UnityQuickSheet
                 throw new System.ArgumentNullException("Object cannot be null");
             }
             
-            return (T) Process(obj);
+            return (T) Process(obj, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
         }
 		
-        static object Process(object obj) 
+        static object Process(object obj, Dictionary<object, object> copies) 
         {
             if (obj == null) {
                 return null;
@@ -28,31 +29,40 @@ namespace UnityQuickSheet
             if (type.IsValueType || type == typeof(string)) {
                 return obj;
             }
+            else if (copies.TryGetValue(obj, out object done)) {
+                return done;
+            }
             else if (type.IsArray) {
                 Type elementType = type.GetElementType();
                 var array = obj as Array;
                 Array copied = Array.CreateInstance(elementType, array.Length);
+                copies[obj] = copied;
                 for (int i = 0; i < array.Length; i++) {
-                    copied.SetValue(Process(array.GetValue(i)), i);
+                    copied.SetValue(Process(array.GetValue(i), copies), i);
                 }
                 
                 return System.Convert.ChangeType(copied, obj.GetType());
             }
             else if (type.IsClass) {
                 object clone = System.Activator.CreateInstance(obj.GetType());
+                copies[obj] = clone;
 
-				FieldInfo[] fieldInfoArray = type.GetFields(
-				    BindingFlags.Public | 
-				    BindingFlags.NonPublic | 
-				    BindingFlags.Instance);
-                foreach (FieldInfo field in fieldInfoArray) {
-                    object fieldValue = field.GetValue(obj);
+                for (Type t = type; t != null; t = t.BaseType) {
+                    FieldInfo[] fieldInfoArray = t.GetFields(
+                        BindingFlags.Public | 
+                        BindingFlags.NonPublic | 
+                        BindingFlags.Instance |
+                        BindingFlags.DeclaredOnly);
+                    foreach (FieldInfo field in fieldInfoArray) {
+                        object fieldValue = field.GetValue(obj);
 
-                    if(fieldValue == null) {
-                        continue;
-                    }
+                        if(fieldValue == null) {
+                            field.SetValue(clone, null);
+                            continue;
+                        }
                     
-                    field.SetValue(clone, Process(fieldValue));
+                        field.SetValue(clone, Process(fieldValue, copies));
+                    }
                 }
                 return clone;
             }

@@ -112,6 +112,20 @@ public class DataRulesTests
 		Assert.Throws<ArgumentNullException>(() => UnityQuickSheet.Cloner.DeepCopy<AJGridAssetJSON>(null));
 	}
 
+	class ClonedBase { int seed; public int Seed { get { return seed; } set { seed = value; } } }
+	class ClonedNode : ClonedBase { public ClonedNode Parent; public List<ClonedNode> Children = new List<ClonedNode>(); }
+
+	[Fact]
+	public void ClonerKeepsCyclesAndBaseClassFields()
+	{
+		var root = new ClonedNode { Seed = 7 };
+		root.Children.Add(new ClonedNode { Parent = root });
+		ClonedNode copy = UnityQuickSheet.Cloner.DeepCopy(root);
+		Assert.Same(copy, copy.Children[0].Parent);
+		Assert.NotSame(root, copy);
+		Assert.Equal(7, copy.Seed);
+	}
+
 	[Theory]
 	[InlineData("Android", ABTestsState.Constant, 1, 2)]
 	[InlineData("Android", ABTestsState.Constant, 0, 3)]
