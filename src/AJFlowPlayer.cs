@@ -276,7 +276,7 @@ public class AJFlowPlayer : MonoBehaviour
     void Start()
     {
         if (instance == null) instance = this;
-        else if (instance == this) Destroy(this.gameObject);
+        else if (instance != this) { Destroy(this.gameObject); return; }
 
         // Init and LoadChapterObjects read data through BC, so they need Start to have run first.
         BC = BundlesController.instance;

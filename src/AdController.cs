@@ -59,6 +59,7 @@ public class AdController : MonoBehaviour
     {
         Debug.Log("Adc AdmobVideoRewardFailHandler ");
         this.RewardedAdFinished(ShowResult.Skipped);
+        this.RequestRewardBasedVideo();
     }
 
     private void RequestRewardBasedVideo()

@@ -82,7 +82,7 @@ public static class BookLoadSolver
         // В зависимости от момента возникновения ошибки может потребоваться перейти на следующую главу
         
         StorySnapshot _last_finish = _bdata.GetSnapshot(ESnapshotType.LastDialogPhrase);
-        StorySnapshot _last_start  = _bdata.GetSnapshot(ESnapshotType.LastChapterStart);
+        StorySnapshot _last_start  = _bdata.GetSnapshot(ESnapshotType.LastChapterStart) ?? _last_finish;
 
         int _last_finish_n = -1;
         int _last_start_n  = -1;
@@ -109,9 +109,12 @@ public static class BookLoadSolver
         _bdata.NeedToInitializeNewChapter = true;
 
         Debug.Log("!!_max_index " + _max_index);
-        _last_start.CurrentChapterIndex = _max_index;
-        _last_start.Type = ESnapshotType.LastDialogPhrase;
-        _bdata.SetSnapshot(ESnapshotType.LastDialogPhrase, _last_start);
+        if (_last_start != null)
+        {
+            _last_start.CurrentChapterIndex = _max_index;
+            _last_start.Type = ESnapshotType.LastDialogPhrase;
+            _bdata.SetSnapshot(ESnapshotType.LastDialogPhrase, _last_start);
+        }
 
         _gc.DataC.SetBookData(_book_id, _bdata);
 

@@ -109,6 +109,8 @@ public class BookOffersController : MonoBehaviour
             else
             {
                 Debug.LogError("Server offers data error! No systems in AB field!");
+                ActiveBookOffersData = null;
+                ActiveBookID = string.Empty;
                 return;
             }
 
@@ -394,7 +396,7 @@ public class BookOffersController : MonoBehaviour
         int _priority_check_n = -1;
         if (_active_offers_data != null)
         {
-            _priority_check_n = GetOfferData(_book_id, _active_offers_data.OfferID).Priority;
+            _priority_check_n = GetOfferData(_book_id, _active_offers_data.OfferID)?.Priority ?? -1;
             Debug.Log("_active offer exist, priority = " + _priority_check_n);
         }
 
@@ -561,7 +563,7 @@ public class BookOffersController : MonoBehaviour
             else if (_calc_formula.Contains("*"))
             {
                 string[] _mt = _calc_formula.Split('*');
-                float _mul_val = float.Parse(_mt[0]) * float.Parse(_mt[1]);
+                float _mul_val = float.Parse(_mt[0], System.Globalization.CultureInfo.InvariantCulture) * float.Parse(_mt[1], System.Globalization.CultureInfo.InvariantCulture);
 
                 _calc_results_for_cur = Mathf.CeilToInt(_mul_val);
             }
@@ -706,6 +708,13 @@ public class BookOffersController : MonoBehaviour
     public void SuccessPurchaseHandler()
     {
         BOfferGameData _data = GetActiveOfferForThisBook(ActiveBookID);
+
+        // The offer may have expired while the store was busy: the purchase is still honoured.
+        if (_data == null && (_data = SLData.ExpiredOffers.FindLast(_offer => _offer.BookID == ActiveBookID)) != null)
+        {
+            SLData.ExpiredOffers.Remove(_data);
+            SLData.ActiveOffers.Add(_data);
+        }
 
         BookC.OfferSuccessPurchaseHandler();
         DeactivateOffer(_data.BookID, _data.OfferID, true);

@@ -47,8 +47,9 @@ public class BundlesController : MonoBehaviour {
         if (instance == null) {
             instance = this;
         }
-        else if (instance == this) {
+        else if (instance != this) {
             Destroy(gameObject);
+            return;
         }
 
 		Init();
@@ -66,6 +67,7 @@ public class BundlesController : MonoBehaviour {
 	public void UnloadAllAssetBundles() {
 		BM.UnloadAssetBundle(CurrentBinBundle);
 		BM.UnloadAssetBundle(CurrentBRBundle);
+		BM.UnloadAssetBundle(CurrentOfferBundle);
 		if (AllChaptersBundles != null) {
 			for (int i = 0; i < AllChaptersBundles.Count; i++) {
 				BM.UnloadAssetBundle(AllChaptersBundles[i]);

@@ -243,6 +243,7 @@ public class BundlesManager : MonoBehaviour
                 else
                 {
                     version = bin_version;
+                    need_to_update = true;
                 }
             }
         }
@@ -259,7 +260,7 @@ public class BundlesManager : MonoBehaviour
                 _lhandler.Invoke(part);
 
                 // A chapter's version is saved only the first time it loads. Later changes go
-                // through UpdateChapterVersionWithGrid below.
+                // through UpdateChapterVersionWithGrid.
                 if (string.IsNullOrEmpty(data.GetChapterVersion(_cur_chapter_n)))
                 {
                     data.SetChapterVersion(_cur_chapter_n, version);
@@ -269,6 +270,10 @@ public class BundlesManager : MonoBehaviour
                 // handler receives all bundles in chapter order.
                 if (its_last_chapter_to_dwn)
                 {
+                    if (update_full_ver_list)
+                    {
+                        data.UpdateChapterVersionWithGrid(_cur_chapter_n, version, new_grid.Chapters[_cur_chapter_n - 1].Copy());
+                    }
                     GameController.instance.DataC.SetBookData(_id, data);
                     _handler.Invoke(_bundles);
                 }
@@ -354,6 +359,7 @@ public class BundlesManager : MonoBehaviour
         WWW www = new WWW(_path);
         yield return www;
         _handler.Invoke(string.IsNullOrEmpty(www.error));
+        www.Dispose();
     }
 
     public void GetAssetBundle(string _folder_id, string _name, Action<AssetBundle> _mhandler, Action<float> _lhandler, Action<string> _err_handler)

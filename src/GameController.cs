@@ -73,9 +73,10 @@ public class GameController : MonoBehaviour
         if (instance == null)
         {
             instance = this;
-        } else if (instance == this)
+        } else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
 
@@ -275,6 +276,8 @@ public class GameController : MonoBehaviour
                                          1;
                 bool _VIP_state = ShopInfo.GetVIPSubscriptionState();
                 AvailableBookInfo _book_info = instance.ServerM.getBookInfoByID(lastBookId);
+                if (_book_info == null)
+                    return;
 
                 int _available_chapter_count = _book_info.Profile.GetAvailableChaptersCount(_VIP_state);
 

@@ -341,7 +341,7 @@ public class KeysController : MonoBehaviour
             //
             if(NeedInternetMode != KeyCNeedToE.None)
             {
-                NeedInternetTimerCheck += Time.deltaTime;
+                NeedInternetTimerCheck += 1f;
                 if(NeedInternetTimerCheck >= 5f)
                 {
                     if(NeedInternetMode == KeyCNeedToE.SetRecoveringTimer)

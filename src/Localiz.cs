@@ -30,18 +30,19 @@ public static class Localiz
 
 	public static string Price(string _price_from_market)
 	{
-		// Removes every ",00" or ".00" substring; for example, "199,00" becomes "199".
-		return _price_from_market.Replace(",00", string.Empty).Replace(".00", string.Empty);
+		// Removes a ",00" or ".00" that no digit follows; for example, "199,00" becomes "199" and
+		// "$1,000.00" becomes "$1,000".
+		return System.Text.RegularExpressions.Regex.Replace(_price_from_market, "[,.]00(?![0-9])", string.Empty);
 	}
 
 	public static string Time(float _time)
 	{
-		// Example: 3725 gives 5 seconds and 62 minutes, which is over 60, so the result is
+		// Example: 3725 gives 5 seconds and 62 minutes, which is 60 or more, so the result is
 		// 01:02:05; 125 gives 02:05.
 		int seconds = Mathf.RoundToInt(_time % 60f);
 		int mins = Mathf.FloorToInt(_time / 60f);
 		string txt = string.Empty;
-		if (mins > 60f)
+		if (mins >= 60)
 		{
 			int hours = (int)(mins / 60);
 			mins %= 60;

@@ -25,9 +25,10 @@ public class LocalizController : MonoBehaviour
 		{
 			instance = this;
 		}
-		else if(instance == this)
+		else if(instance != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
         //
         BundleC = BundlesController.instance;
@@ -36,7 +37,7 @@ public class LocalizController : MonoBehaviour
         //
         preKey = "Russian";
         //
-        LocalizTable lt = Resources.Load<LocalizTable>("Localization\\" + preKey + "\\LocalizTable");
+        LocalizTable lt = Resources.Load<LocalizTable>("Localization/" + preKey + "/LocalizTable");
 		// The table is loaded from a Resources path built from the language folder name.
 		LocalizTableData[] dataArr = lt.dataArray;
 		//
@@ -127,10 +128,10 @@ public class LocalizController : MonoBehaviour
 		}
 		else
 		{
-			// Hours are increased by one only when the Seconds component is positive; for example,
-			// 1 day 5 h 0 min 30 s gives 1 and 6.
+			// Hours are rounded up when any minutes or seconds remain; for example,
+			// 1 day 5 h 0 min 30 s and 1 day 5 h 30 min 0 s both give 1 and 6.
 			int extra_hour = time_left.Hours;
-			if(time_left.Seconds > 0)
+			if(time_left.Minutes > 0 || time_left.Seconds > 0)
 			{
 				extra_hour++;
 			}
@@ -146,7 +147,7 @@ public class LocalizController : MonoBehaviour
 		System.TimeSpan time_left = _update_dt - System.DateTime.Now;
 		//
 		int extra_hour = time_left.Hours;
-		if(time_left.Seconds > 0)
+		if(time_left.Minutes > 0 || time_left.Seconds > 0)
 		{
 			extra_hour++;
 		}

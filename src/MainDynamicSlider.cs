@@ -122,6 +122,10 @@ public class MainDynamicSlider : MonoBehaviour
 		SlideshowTimer = 0;
 		PlatePattern.gameObject.SetActiveRecursively(false);
 		
+		// A VIP player with no books in progress has no plates to show.
+		if (PlatesCount == 0)
+			return;
+		
 		RegenerateSliderPlates();
 		UpdateWhitePointPosition();
 	}

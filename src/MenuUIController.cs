@@ -558,7 +558,7 @@ public class MenuUIController : MonoBehaviour
 
 			TrackingBookTimer.TxtComp = locked_next_book_text;
 			TrackingBookTimer.CheckTimer = 300f;
-			TrackingBookTimer.UpdateTime = book_info.Profile.GetNextUpdateDate(subscription_state);
+			TrackingBookTimer.UpdateTime = locked_next_book_datetime;
 		}
 		else
 		{

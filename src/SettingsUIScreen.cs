@@ -248,7 +248,7 @@ public class SettingsUIScreen : MonoBehaviour {
             TesterResultTimer -= Time.deltaTime;
             if (TesterResultTimer <= 0.0f)
             {
-                this.TesterSetResultLabel(string.Empty);
+                this.TesterResultLabel.text = string.Empty;
             }
         }
     }

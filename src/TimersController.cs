@@ -124,6 +124,7 @@ public class TimersController : MonoBehaviour
         if (INTPCheckIsRunning) return;
         CheckInternetTimer = 0;
         CheckInternetHandler = _handler;
+        INTPCheckID++;
         _checkInternetIteration(-1);
     }
     private void _checkInternetIteration(double _time)
@@ -147,7 +148,12 @@ public class TimersController : MonoBehaviour
             }
             else
             {
-                TCD.GetOnlineTimeAsync(NTPServers[INTPCounter], _checkInternetIteration);
+                // An answer that comes after this check timed out, or after a newer check began, is dropped.
+                int _check_id = INTPCheckID;
+                TCD.GetOnlineTimeAsync(NTPServers[INTPCounter], (double _t) =>
+                {
+                    if (INTPCheckIsRunning && _check_id == INTPCheckID) _checkInternetIteration(_t);
+                });
             }
         }
 
@@ -166,6 +172,7 @@ public class TimersController : MonoBehaviour
     private bool NTPCheckIsRunning;
 
     private int INTPCounter;
+    private int INTPCheckID;
     private bool INTPCheckIsRunning;
     private float CheckInternetTimer;
     private Action<bool> CheckInternetHandler;

@@ -563,7 +563,7 @@ public class UIBookInfo : MonoBehaviour
         HelpUI.ChildTxt(_textF, "Text").text = Localiz.G("InBookChooseClothesTitle");
         HelpUI.ChildTxt(_textF, "Text").horizontalOverflow = HorizontalWrapMode.Overflow;
 
-        Transform _acceptBtnF = ChooseYourLookTF.Find("AcceptButton");
+        Transform _acceptBtnF = WardrobeTF.Find("AcceptButton");
         HelpUI.ChildTxt(_acceptBtnF, "Text").text = Localiz.G("InBookChooseLookAcceptButton");
         //======================================================================
 
@@ -2858,7 +2858,7 @@ public class UIBookInfo : MonoBehaviour
             }
         }
 
-        if (Input.GetKeyUp(KeyCode.E))
+        if (Application.platform == RuntimePlatform.WindowsEditor && Input.GetKeyUp(KeyCode.E))
         {
             ShowChapterEndWindow(true, false);
         }
@@ -2873,7 +2873,7 @@ public class UIBookInfo : MonoBehaviour
         }
 
 
-        if ( Input.GetKeyUp(KeyCode.O) ) {
+        if ( Application.platform == RuntimePlatform.WindowsEditor && Input.GetKeyUp(KeyCode.O) ) {
             if ( BookID.Contains("Paradise_") ) {
                 DC.BOffersC.CheckChoiceCondition(BookID, 10, new List<string> { "fear", "friendship" });
             }

@@ -9,7 +9,7 @@ public class DataRulesTests
 	[Theory]
 	[InlineData(3725f, "01:02:05")]
 	[InlineData(125f, "02:05")]
-	[InlineData(3600f, "60:00")]
+	[InlineData(3600f, "01:00:00")]
 	public void LocalizTimeFormatsSeconds(float _seconds, string _text)
 	{
 		Assert.Equal(_text, Localiz.Time(_seconds));
@@ -19,6 +19,7 @@ public class DataRulesTests
 	[InlineData("199,00", "199")]
 	[InlineData("$4.00", "$4")]
 	[InlineData("$4.99", "$4.99")]
+	[InlineData("$1,000.00", "$1,000")]
 	public void LocalizPriceDropsZeroCents(string _price, string _text)
 	{
 		Assert.Equal(_text, Localiz.Price(_price));

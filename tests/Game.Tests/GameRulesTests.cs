@@ -1,8 +1,12 @@
 // Rules the jobs rest on, checked in the running game: prompts, keys refill, store rewards, offers, bundles, load recovery.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using System.Text.RegularExpressions;
 using UnityEngine.Purchasing;
 using Xunit;
 
@@ -50,6 +54,42 @@ public class GameRulesTests
 		G.Shows("Keys\n        Value \"" + _keys_after + "\"");
 		Assert.Equal(_keys_after, (int)G.GC.DataC.Keys);
 		Assert.True(G.Until(() => G.GC.DataC.Data.KeysData.IsRecoveringKeysActive == _timer_after, 10f));
+	}
+
+	[Fact]
+	public void NearestBookTimerKeepsTheHeldDateItShows()
+	{
+		G.ToMenu();
+		G.ToMenu(G.Data, d =>
+		{
+			var lis = new BookLoadData("Lis_1");
+			lis.SetSnapshot(ESnapshotType.LastDialogPhrase, new StorySnapshot { Type = ESnapshotType.LastDialogPhrase, CurrentChapterIndex = 2 });
+			d.Books.Add(lis);
+		});
+		// A release three days away: the chapter already read holds the book a week longer.
+		string next = DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+		AvailableBookInfo book = G.GC.ServerM.getBookInfoByID("Lis_1");
+		book.Profile = new AvailableBookProfile(new ServerBookData { Profiles = new ServerBookProfiles { Public = new ServerBookProfile { AvailableChapters = 1, VIPAvailableChapters = 2, NextUpdate = next } } });
+		G.GC.MenuUI.UpdateSubscriptionState(false);
+		Player.Frame();
+		string held = LocalizController.instance.GetLocalizedBookUpdateTimer(book.Profile.GetNextUpdateDate(false).AddDays(7));
+		Func<string> shown = () => Regex.Match(G.Screen(), "LockRegular\n *Text \"([^\"]*)\"").Groups[1].Value;
+		Assert.Equal(held, shown());
+		Player.Frame(301f);
+		Assert.Equal(held, shown());
+	}
+
+	[Fact]
+	public void LastBookGoneFromTheCatalogueLeavesTheLaunchToFinish()
+	{
+		G.ToBook();
+		G.Launch(_data: G.Data, _edit: d =>
+		{
+			d.Stats.LastOpenedStoryID = "Gone_1";
+			d.Books.Find(b => b.ID == "Paradise_1").ID = "Gone_1";
+		});
+		G.Prints("[DevToDev] push notifications started");
+		Assert.DoesNotContain("Exception", G.Out);
 	}
 
 	[Fact]
@@ -125,16 +165,68 @@ public class GameRulesTests
 	}
 
 	[Theory]
-	[InlineData("good+2", 5)]
-	[InlineData("good-1", 2)]
-	[InlineData("good*1.5", 5)]
-	public void OfferResultFormulasUseTheBookCurrencies(string _formula, int _value)
+	[InlineData("good+2", 5, "")]
+	[InlineData("good-1", 2, "")]
+	[InlineData("good*1.5", 5, "")]
+	[InlineData("good*1.5", 5, "ru-RU")]
+	public void OfferResultFormulasUseTheBookCurrencies(string _formula, int _value, string _culture)
 	{
 		G.ToBook();
 		AJFlowPlayer.instance.GlobalVariablesList["Currency.Good"] = 3;
 		G.GC.BOffersC.GetOfferDataForActiveBook("good_pack").Result.Values[0] = _formula;
-		G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		CultureInfo device = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo(_culture);
+		try
+		{
+			G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = device;
+		}
 		Assert.Equal(_value, G.Saved().OffersData.ActiveOffers[0].CalculatedResults.CalculatedValues[0]);
+	}
+
+	[Fact]
+	public void ActiveOfferGoneFromTheServerDataExpiresAndTheCheckGoesOn()
+	{
+		G.ToBook();
+		G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		G.GC.BOffersC.GetOfferDataForActiveBook("good_pack").ID = "other_pack";
+		G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		Assert.Equal("good_pack", G.Saved().OffersData.ExpiredOffers.Single().OfferID);
+		Assert.Equal("other_pack", G.Saved().OffersData.ActiveOffers.Single().OfferID);
+	}
+
+	/// A store that answers later, as one does while the player confirms the payment.
+	class WaitingStore : IStoreController
+	{
+		public ProductCollection products { get; set; }
+		public void InitiatePurchase(Product _product) { }
+	}
+
+	[Fact]
+	public void OfferPaidAfterItExpiredIsStillBought()
+	{
+		G.ToBook();
+		G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		int before = AJFlowPlayer.instance.GlobalVariablesList["Currency.Good"];
+		FieldInfo field = typeof(Purchaser).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static);
+		var store = (IStoreController)field.GetValue(null);
+		field.SetValue(null, new WaitingStore { products = store.products });
+		try
+		{
+			ShopInfo.ActivatePurchaseHandler(EShopSection.Offers, 0, PurchaseSourceEnum.BookOfferWindow);
+			G.GC.BOffersC.DeactivateOffer("Paradise_1", "good_pack", false);
+			UnityEngine.Object.FindObjectOfType<Purchaser>().ProcessPurchase(new PurchaseEventArgs(store.products.WithID("offers.books.0")));
+		}
+		finally
+		{
+			field.SetValue(null, store);
+		}
+		Assert.Equal("good_pack", G.Saved().OffersData.BoughtOffers.Single().OfferID);
+		Assert.Empty(G.Saved().OffersData.ExpiredOffers);
+		Assert.Equal(before + 5, (int)AJFlowPlayer.instance.GlobalVariablesList["Currency.Good"]);
 	}
 
 	[Fact]
@@ -162,6 +254,19 @@ public class GameRulesTests
 		List<BookLoadData> books = G.Saved().Books.FindAll(b => b.ID == "Paradise_1");
 		Assert.Single(books);
 		Assert.Equal(before + 5, books[0].GetSnapshot(ESnapshotType.LastDialogPhrase).GlobalVariables["Currency.Good"]);
+	}
+
+	[Fact]
+	public void FreshStartSavesTheLastChaptersNewVersion()
+	{
+		G.ToBook();
+		BookLoadData d = G.GC.DataC.GetBookData("Paradise_1");
+		d.SetChapterVersion(1, "0");
+		G.GC.DataC.SetBookData("Paradise_1", d);
+		bool done = false;
+		UnityEngine.Object.FindObjectOfType<BundlesManager>().LoadChapterBundles("Paradise_1", 1, false, b => done = true, p => { }, e => { });
+		Assert.True(G.Until(() => done));
+		Assert.Equal("1", G.GC.DataC.GetBookData("Paradise_1").GetChapterVersion(1));
 	}
 
 	[Theory]

@@ -160,6 +160,8 @@ public class JobTests
 	{
 		G.ToBook();
 		G.Shows("Утро. Сад. Тишину нарушают чьи-то шаги.");
+		G.Do("key E");
+		Assert.DoesNotContain("EndChapterWindow", G.Screen());
 		// 30 characters at 5 a frame: the typing ends exactly on the text's end, and one tap goes on.
 		G.Do("wait 1.5");
 		G.Do("tap ContinueHandlerWrapper");
@@ -240,13 +242,18 @@ public class JobTests
 		G.Shows("Спасибо! Вы получили 10 алмазов.");
 	}
 
-	[Fact]
-	public void BookLoadSolverRecoversABrokenSnapshot()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void BookLoadSolverRecoversABrokenSnapshot(bool _no_chapter_start)
 	{
 		G.ToBook();
 		G.Launch(_data: G.Data, _edit: d =>
 		{
-			foreach (StorySnapshot s in d.Books.Find(b => b.ID == "Paradise_1").Snapshots)
+			BookLoadData book = d.Books.Find(b => b.ID == "Paradise_1");
+			if (_no_chapter_start)
+				book.Snapshots.RemoveAll(s => s.Type == ESnapshotType.LastChapterStart);
+			foreach (StorySnapshot s in book.Snapshots)
 				s.EntryObjectID = "0xDEAD";
 		});
 		G.Shows("Произошла ошибка при загрузке истории. Мы её восстановим.");
