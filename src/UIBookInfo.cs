@@ -2941,6 +2941,10 @@ public class UIBookInfo : MonoBehaviour
 
         BOfferGameData offer_data = DC.BOffersC.GetActiveOfferForThisBook(BookID);
         BOffer meta_data_offer = DC.BOffersC.GetOfferDataForActiveBook(_offer_id);
+        // An offer gone from the server data has just been deactivated: there is nothing to show.
+        if (meta_data_offer == null) {
+            return;
+        }
         BOfferUISliderData slider_offer_data = GameController.instance.ServerM.getBookInfoByID(BookID).PreviewInfo.GetSliderOfferData(meta_data_offer.SpriteName, offer_data.ViewFilename);
 
         //======================================

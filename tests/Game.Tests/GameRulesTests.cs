@@ -206,6 +206,18 @@ public class GameRulesTests
 	}
 
 	[Fact]
+	public void BookWithAnActiveOfferGoneFromTheServerDataOpens()
+	{
+		G.ToBook();
+		G.GC.BOffersC.CheckChoiceCondition("Paradise_1", 1, new List<string> { "good" });
+		G.Launch(_data: G.Data, _edit: d => d.OffersData.ActiveOffers[0].OfferID = "old_pack");
+		G.Shows("UI_Paradise_1(Clone)");
+		Assert.True(G.Until(() => G.Saved().OffersData.ExpiredOffers.Count == 1));
+		Player.Frames(30);
+		Assert.DoesNotContain("Произошла ошибка при загрузке истории", G.Screen());
+	}
+
+	[Fact]
 	public void OfferPaidAfterItExpiredIsStillBought()
 	{
 		G.ToBook();
