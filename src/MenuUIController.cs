@@ -552,8 +552,6 @@ public class MenuUIController : MonoBehaviour
 
 		if (locked_next_book_bookid != String.Empty)
 		{
-			AvailableBookInfo	book_info = GC.ServerM.getBookInfoByID(locked_next_book_bookid);
-
 			TrackingBookTimer = new UINearestBookTimer();
 
 			TrackingBookTimer.TxtComp = locked_next_book_text;

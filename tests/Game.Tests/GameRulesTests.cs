@@ -5,8 +5,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using UnityEngine;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
