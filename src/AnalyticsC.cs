@@ -128,10 +128,10 @@ public class AnalyticsC : MonoBehaviour
     }
 
     /// <summary>
-    /// _flag is false when the chapter was left unfinished. A finished chapter of the tutorial
+    /// _finished is false when the chapter was left unfinished. A finished chapter of the tutorial
     /// book finishes the tutorial.
     /// </summary>
-    public void FinishChapterPassing(ChapterAnalyticsData _data, bool _flag = true)
+    public void FinishChapterPassing(ChapterAnalyticsData _data, bool _finished = true)
     {
         // ChapterAnalyticsData.Copy gives null for data without currencies.
         if (_data == null)
@@ -150,9 +150,9 @@ public class AnalyticsC : MonoBehaviour
         {
             _params.AddParam("earned_" + _res.Key, _res.Value);
         }
-        Send(_flag ? "chapter_finish" : "chapter_abandon", _params);
+        Send(_finished ? "chapter_finish" : "chapter_abandon", _params);
 
-        if (_flag && GetData().IsTutorialActive == _data.UniqueID)
+        if (_finished && GetData().IsTutorialActive == _data.UniqueID)
         {
             DevToDev.Analytics.Tutorial(TutorialFinish);
             GetData().IsTutorialActive = string.Empty;

@@ -1078,8 +1078,8 @@ public class BookController : MonoBehaviour
 
 
 				// 2 is special ammount for condition branch, 0 for insctruction, 1 for df, 
-				int _type = 2;
-				AIReader.Instance.ChoiceHasBeenShownHandler(false, aObject.Properties.Id, GetLastPointSnapshot(), _type);
+				int _choices_count = 2;
+				AIReader.Instance.ChoiceHasBeenShownHandler(false, aObject.Properties.Id, GetLastPointSnapshot(), _choices_count);
 			}
 			else
 			{

@@ -65,7 +65,7 @@ public class ChoiceEntryWithCondition : ChoiceEntry
         // Each two-character operator is tested before the one-character operator it starts with,
         // so ">=" is never read as ">". The matching index is cast straight to
         // EChoiceEntryCompareType, so the enum's order must match this array.
-        string[] compressTypeStrings = new string[6] {
+        string[] compareTypeStrings = new string[6] {
             "==",
             "!=",
             "<=",
@@ -76,9 +76,9 @@ public class ChoiceEntryWithCondition : ChoiceEntry
         char[] delimitiers = new char[2] {' ', ';'};
 
         int compareTypeIndex = -1;
-        for (int i = 0; i < compressTypeStrings.Length; i++)
+        for (int i = 0; i < compareTypeStrings.Length; i++)
         {
-            if (_condition.Contains(compressTypeStrings[i]))
+            if (_condition.Contains(compareTypeStrings[i]))
             {
                 compareTypeIndex = i;
                 break;
@@ -87,7 +87,7 @@ public class ChoiceEntryWithCondition : ChoiceEntry
 
         if (compareTypeIndex != -1)
         {
-            string compareTypeString = compressTypeStrings[compareTypeIndex];
+            string compareTypeString = compareTypeStrings[compareTypeIndex];
             CompareType = (EChoiceEntryCompareType)compareTypeIndex;
 
             // The operator is replaced with "|" and the string split, giving the left name and the

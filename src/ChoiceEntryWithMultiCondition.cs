@@ -43,10 +43,10 @@ public class ChoiceEntryWithMultiCondition : ChoiceEntry
             }
         }
 
-        // any_subentry_failed stays true only while no sub-result is false. In OR mode the loop
+        // no_subentry_failed stays true only while no sub-result is false. In OR mode the loop
         // stops at the first true result, and in AND mode at the first false one. If no false
         // result was seen, the final check sets CompareResult to true.
-        bool any_subentry_failed = true;
+        bool no_subentry_failed = true;
         for (int i = 0; i < SubEntries.Count; i++)
         {
             if (SubEntries[i].CompareResult)
@@ -58,7 +58,7 @@ public class ChoiceEntryWithMultiCondition : ChoiceEntry
             }
             else
             {
-                any_subentry_failed = false;
+                no_subentry_failed = false;
                 if(!OrMode)
                 {
                     CompareResult = false;
@@ -66,7 +66,7 @@ public class ChoiceEntryWithMultiCondition : ChoiceEntry
                 }
             }
         }
-        if (any_subentry_failed)
+        if (no_subentry_failed)
         {
             CompareResult = true;
         }

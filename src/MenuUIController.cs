@@ -363,7 +363,7 @@ public class MenuUIController : MonoBehaviour
 		RectTransform	footer_rtf	= HelpUI.ChildRTF(content_rtf, "Footer");
 
 		Vector2		sz = content_rtf.sizeDelta;
-		float	old_x = sz.y;
+		float	old_y = sz.y;
 		sz.y = 260 + (iPhoneXMode ? 28 : 0) + 320 * _genres.Length;
 		content_rtf.sizeDelta = sz;
 

@@ -31,10 +31,10 @@ public class PreBookUIController : MonoBehaviour
 		WindowGO.transform.localScale = new Vector3(sc, sc, sc);
 	}
 
-	public void Open(string _book_id, bool _flag)
+	public void Open(string _book_id, bool _from_book)
 	{
 		LastOpenedBook	= _book_id;
-		FromBook		= _flag;
+		FromBook		= _from_book;
 
 		gameObject.SetActive(true);
 		WindowGO.SetActive(true);

@@ -295,8 +295,8 @@ public class ServerManager : MonoBehaviour {
         return GenreLines;
     }
 
-    private string GetURLForAB_AssetByChaptersFile(AvailableBookInfo _ad)
+    private string GetURLForAB_AssetByChaptersFile(AvailableBookInfo _abi)
     {
-        return SERVER_URL + _ad.UID.ToLower() + "/" + "AssetsByChapters_" + _ad.Versions.BinVersion + ".json";
+        return SERVER_URL + _abi.UID.ToLower() + "/" + "AssetsByChapters_" + _abi.Versions.BinVersion + ".json";
     }
 }

@@ -196,13 +196,13 @@ public class SettingsUIScreen : MonoBehaviour {
         var book_id = GameController.instance.MenuUI.PreBookUI.LastOpenedBook;
         var chapter_str = TesterChapterNInput.text;
         int chapter_n = 0;
-        var o = int.TryParse(chapter_str, out chapter_n);
+        var parsed = int.TryParse(chapter_str, out chapter_n);
         if (!string.IsNullOrEmpty(book_id))
         {
             BookLoadData book_data = saver.GetBookData(book_id);
             int chapter_index = chapter_n - 1;
 
-            if ( o && book_data.IsChapterScreenshotExist(chapter_index))
+            if ( parsed && book_data.IsChapterScreenshotExist(chapter_index))
             {
                 book_data.SetChapterSnapshotAsLast(chapter_index);
                 if(saver.Data.ChapterAnalytics != null && saver.Data.ChapterAnalytics.Copy() != null)

@@ -392,14 +392,14 @@ public class UIBookInfo : MonoBehaviour
                 string cn = __currencies[a];
                 string path = _root + "/Others/RecourcesPlates/" + "resources_" + cn + "_plate.png";
 
-                RectTransform _rIN = a == 0 ? rtf : HelpUI.DuplicateTF(rtf);
-                _rIN.anchoredPosition -= new Vector2(rtf.sizeDelta.x * a, 0);
+                RectTransform _res_rtf = a == 0 ? rtf : HelpUI.DuplicateTF(rtf);
+                _res_rtf.anchoredPosition -= new Vector2(rtf.sizeDelta.x * a, 0);
 
-                _rIN.gameObject.GetComponent<Image>().sprite = _bundle.LoadAsset<Sprite>(path);
+                _res_rtf.gameObject.GetComponent<Image>().sprite = _bundle.LoadAsset<Sprite>(path);
 
-                CurrenciesValues.Insert(2, HelpUI.ChildTxt(_rIN, "value"));
+                CurrenciesValues.Insert(2, HelpUI.ChildTxt(_res_rtf, "value"));
                 if (TestingNewUI)
-                    CurrenciesValues.Insert(2, HelpUI.ChildTxt(_rIN, "value"));
+                    CurrenciesValues.Insert(2, HelpUI.ChildTxt(_res_rtf, "value"));
             }
 
             if (__currencies.Count == 0)
@@ -569,7 +569,7 @@ public class UIBookInfo : MonoBehaviour
 
         WardrobeTF.gameObject.SetActiveRecursively(true);
 
-        var meta_mhero_id = BC.Meta.Characters.Find(_ch => _ch.BaseNameInAtlas == "Main");
+        var meta_mhero = BC.Meta.Characters.Find(_ch => _ch.BaseNameInAtlas == "Main");
 
         for (int a = 0; a < 3; a++)
         {
@@ -588,7 +588,7 @@ public class UIBookInfo : MonoBehaviour
 
 
             HelpUI.ChildImg(_pentagon, "Emotion5Angle").sprite = _premium ? PREMIUM : STANDART;
-            FillChPentagon(WardrobePentagons[a].Find("Character"), BuildCharacterSpritesList(meta_mhero_id, _premium ? "Happy" : "Standart", entry.ClothID, true).ToArray(), true);
+            FillChPentagon(WardrobePentagons[a].Find("Character"), BuildCharacterSpritesList(meta_mhero, _premium ? "Happy" : "Standart", entry.ClothID, true).ToArray(), true);
 
 
         }
@@ -762,11 +762,10 @@ public class UIBookInfo : MonoBehaviour
             if (name == "CharacterNameBlock"
                 && BC.Meta.UIChNameTextColor != null && BC.Meta.UIChNameTextColor.Count > 0 && BC.Meta.UIChNameTextColor[0] > 0)
             {
-                var mattext = BC.Meta.UIChNameTextColor;
+                var ch_name_rgba = BC.Meta.UIChNameTextColor;
 
-                Color aha = new Color(mattext[0] / 255f, mattext[1] / 255f, mattext[2] / 255f, mattext[3] / 255f);
-                var re = HelpUI.ChildTxt(_tf, "Name");
-                re.color = aha;
+                Color ch_name_color = new Color(ch_name_rgba[0] / 255f, ch_name_rgba[1] / 255f, ch_name_rgba[2] / 255f, ch_name_rgba[3] / 255f);
+                HelpUI.ChildTxt(_tf, "Name").color = ch_name_color;
             }
         }
 
@@ -862,45 +861,45 @@ public class UIBookInfo : MonoBehaviour
         HelpUI.ChildImg(RootTaC.Find("MainHeroBlock").Find("ChoiceBlock").Find("PatternLine1").Find("Background"), "BlockedBack").sprite = LoadSprite2(_root + "/Choice/Frames/blocked_choice_frame_idle.png");
         HelpUI.ChildImg(RootTaC.Find("MainHeroBlock").Find("ChoiceBlock").Find("PatternLine1"), "LockIcon").sprite = LoadSprite2(_root + "/Choice/Lock/choice_lock.png");
 
-        var _WALWcmpu = RootTF.Find("TextAndChoices").Find("WindowsAndNotifications");
-        HelpUI.ChildImg(_WALWcmpu.Find("EndChapterWindow"), "DiamondIcon").sprite = LoadSprite2(_root + "/Others/Shared/shared_diamond_icon.png");
-        HelpUI.ChildImg(_WALWcmpu.Find("EndChapterWindow").Find("ContinueButtonRight").Find("Button"), "KeyIcon").sprite = LoadSprite2(_root + "/Others/Shared/shared_key_icon.png");
+        var _windows = RootTF.Find("TextAndChoices").Find("WindowsAndNotifications");
+        HelpUI.ChildImg(_windows.Find("EndChapterWindow"), "DiamondIcon").sprite = LoadSprite2(_root + "/Others/Shared/shared_diamond_icon.png");
+        HelpUI.ChildImg(_windows.Find("EndChapterWindow").Find("ContinueButtonRight").Find("Button"), "KeyIcon").sprite = LoadSprite2(_root + "/Others/Shared/shared_key_icon.png");
 
 
         Transform[] _small_btns = new Transform[]
         {
-            _WALWcmpu.Find("EndChapterWindow").Find("SmallButtonLeft"),
-            _WALWcmpu.Find("BuyResWindow").Find("SmallButtonLeft"),
-            _WALWcmpu.Find("BuyResWindow").Find("SmallButtonRight"),
-            _WALWcmpu.Find("SmallWindow").Find("SmallButtonLeft")
+            _windows.Find("EndChapterWindow").Find("SmallButtonLeft"),
+            _windows.Find("BuyResWindow").Find("SmallButtonLeft"),
+            _windows.Find("BuyResWindow").Find("SmallButtonRight"),
+            _windows.Find("SmallWindow").Find("SmallButtonLeft")
         };
 
         Transform[] _big_btns = new Transform[]
         {
-            _WALWcmpu.Find("EndChapterWindow").Find("ContinueButtonRight"),
-            _WALWcmpu.Find("EndChapterWindow").Find("BecomeVIPButtonRight")
+            _windows.Find("EndChapterWindow").Find("ContinueButtonRight"),
+            _windows.Find("EndChapterWindow").Find("BecomeVIPButtonRight")
         };
 
         Transform[] _full_btns = new Transform[]
         {
-            _WALWcmpu.Find("TypeYourName").Find("AcceptButton"),
-            _WALWcmpu.Find("ChooseYourLook").Find("AcceptButton"),
-            _WALWcmpu.Find("Wardrobe").Find("AcceptButton"),
+            _windows.Find("TypeYourName").Find("AcceptButton"),
+            _windows.Find("ChooseYourLook").Find("AcceptButton"),
+            _windows.Find("Wardrobe").Find("AcceptButton"),
         };
 
         Transform[] _angles = new Transform[]
         {
-            _WALWcmpu.Find("ChooseYourLook").Find("1Variant").Find("Emotion5Angle"),
-            _WALWcmpu.Find("ChooseYourLook").Find("2Variant").Find("Emotion5Angle"),
-            _WALWcmpu.Find("ChooseYourLook").Find("3Variant").Find("Emotion5Angle")
+            _windows.Find("ChooseYourLook").Find("1Variant").Find("Emotion5Angle"),
+            _windows.Find("ChooseYourLook").Find("2Variant").Find("Emotion5Angle"),
+            _windows.Find("ChooseYourLook").Find("3Variant").Find("Emotion5Angle")
         };
 
-        HelpUI.ChildImg(_WALWcmpu, "Notification").sprite = LoadSprite2(_root + "/Others/MessagePopups/message_popup_background.png");
-        HelpUI.ChildImg(_WALWcmpu.Find("TypeYourName").Find("InputParent"), "InputField").sprite = LoadSprite2(_root + "/Others/InputField/input_bar_background.png");
+        HelpUI.ChildImg(_windows, "Notification").sprite = LoadSprite2(_root + "/Others/MessagePopups/message_popup_background.png");
+        HelpUI.ChildImg(_windows.Find("TypeYourName").Find("InputParent"), "InputField").sprite = LoadSprite2(_root + "/Others/InputField/input_bar_background.png");
 
         if (BC.Meta.WardrobeEnabled)
         {
-            _WALWcmpu.Find("Wardrobe").Find("TextBlock").gameObject.GetComponent<Image>().sprite = LoadSprite2(_root + "/Others/Wardrobe/text_plate.png");
+            _windows.Find("Wardrobe").Find("TextBlock").gameObject.GetComponent<Image>().sprite = LoadSprite2(_root + "/Others/Wardrobe/text_plate.png");
         }
 
         for (int a = 0; a < _small.Length; a++)
@@ -1088,25 +1087,25 @@ public class UIBookInfo : MonoBehaviour
         //  Coins / Keys
         {
 
-            Transform ooo = RootTF.Find("TopAndCharacter").Find("Root").Find("TopBlock").Find("PremiumResPlate");
+            Transform PRP = RootTF.Find("TopAndCharacter").Find("Root").Find("TopBlock").Find("PremiumResPlate");
 
             GameObject __BuyKey = UnityEngine.Resources.Load<GameObject>("UI/OpenShopInBookWrapper");
 
             bool was_key = false;
 
-            for (int a = 0; a < ooo.childCount; a++)
+            for (int a = 0; a < PRP.childCount; a++)
             {
-                if (ooo.GetChild(a).gameObject.name == "plus_icon")
+                if (PRP.GetChild(a).gameObject.name == "plus_icon")
                 {
-                    var plusik = ooo.GetChild(a);
+                    var plusik = PRP.GetChild(a);
                     Transform kk = UnityEngine.Object.Instantiate(__BuyKey).transform;
                     kk.parent = plusik;
                     kk.localPosition = Vector3.zero;
                     kk.localScale = Vector3.one;
 
-                    bool _sp = was_key;
+                    bool _diamonds = was_key;
 
-                    _assignHandler(false, kk, () => { DC.OpenShop(_sp); });
+                    _assignHandler(false, kk, () => { DC.OpenShop(_diamonds); });
 
                     was_key = true;
                 }
@@ -2595,18 +2594,18 @@ public class UIBookInfo : MonoBehaviour
 
                     if (BookID == "Kondotieri_1")
                     {
-                        Image JpegCatImg = _line_RTF.Find("Frame").gameObject.GetComponent<Image>();
+                        Image FrameImg = _line_RTF.Find("Frame").gameObject.GetComponent<Image>();
                         if (_interactable)
                         {
-                            JpegCatImg.sprite = BlockedChoiceFrame.States[0];
+                            FrameImg.sprite = BlockedChoiceFrame.States[0];
                         }
                         else if (_currency_n == -1)
                         {
-                            JpegCatImg.sprite = PremiumChoiceFrame.States[0];
+                            FrameImg.sprite = PremiumChoiceFrame.States[0];
                         }
                         else
                         {
-                            JpegCatImg.enabled = false;
+                            FrameImg.enabled = false;
                         }
                     }
                     else if (StandartizedUI)
@@ -2901,11 +2900,11 @@ public class UIBookInfo : MonoBehaviour
     }
     public void IsolateOfferWindowToMainMenu() {
         RootTF.Find("TopAndCharacter").gameObject.SetActive(false);
-        Canvas ETACWindows = RootTF.Find("TextAndChoices").gameObject.GetComponent<Canvas>();
-        ETACWindows.transform.Find("Root").gameObject.SetActive(false);
-        ETACWindows.renderMode = RenderMode.ScreenSpaceOverlay;
-        ETACWindows.sortingOrder = 7;
-        ETACWindows.scaleFactor = GameController.instance.MenuUI.MainCanvasTF.localScale.x * GameController.instance.MenuUI.PreBookUI.WindowGO.transform.localScale.x;
+        Canvas TextAndChoicesCanvas = RootTF.Find("TextAndChoices").gameObject.GetComponent<Canvas>();
+        TextAndChoicesCanvas.transform.Find("Root").gameObject.SetActive(false);
+        TextAndChoicesCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        TextAndChoicesCanvas.sortingOrder = 7;
+        TextAndChoicesCanvas.scaleFactor = GameController.instance.MenuUI.MainCanvasTF.localScale.x * GameController.instance.MenuUI.PreBookUI.WindowGO.transform.localScale.x;
     }
     public void SetOpenOfferBtnVisibility(bool _vis) {
         OfferOpenBtnGO.SetActive(_vis);
