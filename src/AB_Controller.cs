@@ -13,8 +13,7 @@ public static class AB_Controller {
         UserData = _data;
     }
     static ServerABTestData GetServerABData (ABTestsIDE _id) {
-        var data = ServerData.Find (delegate (ServerABTestData _t) { return _t.ID.ToString () == _id.ToString (); });
-        return data;
+        return ServerData.Find (delegate (ServerABTestData _t) { return _t.ID.ToString () == _id.ToString (); });
     }
     static ABTestUserData GetUserABData (ABTestsIDE _id) {
         var data = UserData.Find (delegate (ABTestUserData _t) { return _t.ID == _id; });

@@ -197,8 +197,7 @@ public class BundlesController : MonoBehaviour {
 	string GetJSONFileString(bool _bin_bindle, string _path) {
 		AssetBundle _temp_bundle = _bin_bindle ? CurrentBinBundle : CurrentChapterBundle;
 		TextAsset _json = _temp_bundle.LoadAsset<TextAsset>( "Assets/Bundles/" + CurrentBookUID + "/" + _path );
-		string json_string = _json.text;
-		return json_string;
+		return _json.text;
 	}
 
 	public List<AJMetaCharacterData> GetPossibleCharactersOfThisChapter(int _chapter_n) {

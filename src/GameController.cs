@@ -350,8 +350,7 @@ public class GameController : MonoBehaviour
     {
         if (BuildForTesters)
         {
-            bool state = (PlayerPrefs.GetInt("DBGState", 1) == 1);
-            return state;
+            return (PlayerPrefs.GetInt("DBGState", 1) == 1);
         }
 
         return false;
@@ -634,9 +633,7 @@ public class GameController : MonoBehaviour
 
         if (GetPlatform() == RuntimePlatform.IPhonePlayer)
         {
-            string _text_from_match = Localiz.G("RateWindowText");
-
-            MenuUI.OpenAskWindow(_text_from_match, (_result) =>
+            MenuUI.OpenAskWindow(Localiz.G("RateWindowText"), (_result) =>
             {
                 if (DataC.Data.Stats.RateWindowCancelCount == 0)
                 {

@@ -89,17 +89,13 @@ public class LocalizController : MonoBehaviour
 		//
 		AJLocalizInJSONFile localiz = GameController.instance.ServerM.getBookInfoByID(_uid).PreviewInfo.GetDescriptions();
 
-		string res = localiz.Data["BookName"];
-
-		return res;
+		return localiz.Data["BookName"];
 	}
 
 	public string GetBookDescription(string _uid)
 	{
 		AJLocalizInJSONFile localiz = GameController.instance.ServerM.getBookInfoByID(_uid).PreviewInfo.GetDescriptions();
-		string res = localiz.Data["BookDescription"];
-
-		return res;
+		return localiz.Data["BookDescription"];
 	}
 
 	public string GetBookChapterDescription(string _uid, int _chapter_ind)
@@ -152,9 +148,7 @@ public class LocalizController : MonoBehaviour
 			extra_hour++;
 		}
 		//
-		string res = string.Format(GetGeneralDictString("BookUpdateTimerVariant2"), time_left.Days, extra_hour);
-		//
-		return res;
+		return string.Format(GetGeneralDictString("BookUpdateTimerVariant2"), time_left.Days, extra_hour);
 	}
 
 	//

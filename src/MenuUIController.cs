@@ -660,8 +660,7 @@ public class MenuUIController : MonoBehaviour
 
 		if (_after_closing_book == true)
 		{
-			ServerGenreData[]	genres = GC.ServerM.GetGenresList().ToArray();
-			FillGenresList(genres);
+			FillGenresList(GC.ServerM.GetGenresList().ToArray());
 		}
 	}
 

@@ -180,8 +180,7 @@ public class ServerManager : MonoBehaviour {
 
     public NewGenreData IsNewGenreExist(string _id)
     {
-        var data = NewGenresInfo.Find((NewGenreData _genre) => { return _genre.ID == _id; });
-        return data;
+        return NewGenresInfo.Find((NewGenreData _genre) => { return _genre.ID == _id; });
     }
 
     public void BeginItunesValidationProcess(string _receipt, Action<ServerIAPValidationResult> _handler)

@@ -168,8 +168,7 @@ public class SettingsUIScreen : MonoBehaviour {
     public void TesterCleanCacheHandler()
     {
         BundlesController.instance.UnloadAllAssetBundles();
-        var clean_result = Caching.ClearCache();
-        if(clean_result == true)
+        if(Caching.ClearCache() == true)
         {
             GameController.instance.MenuUI.OpenInformationWindow(Localiz.G("SettingsClearCacheSuccess"), string.Empty, () => {
                 Application.Quit();

@@ -104,8 +104,7 @@ public class TimersController : MonoBehaviour
         {
             if (_ticks != -1)
             {
-                TimeSpan ts = new DateTime(_cticks) - ConvertTicksToUTC_DT(_ticks);
-                _result_handler(ts);
+                _result_handler(new DateTime(_cticks) - ConvertTicksToUTC_DT(_ticks));
                 return;
             }
             else _handler(false, 0);

@@ -439,8 +439,7 @@ public class UIBookInfo : MonoBehaviour
         }
 
         //============ClothesFirstWithHat==
-        bool isTestANTTP = DC.BC.Meta.FirstClothesIsWithHat;
-        FirstClothesOfMHIsWithHat = isTestANTTP;
+        FirstClothesOfMHIsWithHat = DC.BC.Meta.FirstClothesIsWithHat;
         //============
 
 
@@ -2610,8 +2609,7 @@ public class UIBookInfo : MonoBehaviour
                     }
                     else if (StandartizedUI)
                     {
-                        var ob = _BG.transform.Find("BlockedBack").gameObject;
-                        ob.SetActive(_interactable);
+                        _BG.transform.Find("BlockedBack").gameObject.SetActive(_interactable);
                     }
 
 
