@@ -92,7 +92,7 @@ public class ACondition
                     if (item.Key == val_str)
                     {
                         found_index = iter;
-                        Value = (int)item.Value;
+                        Value = item.Value;
                         break;
                     }
                     iter++;

@@ -316,7 +316,7 @@ public class AJFlowPlayer : MonoBehaviour
 
                 // Add throws on a duplicate "Namespace.Variable" key, which stops Init partway
                 // through.
-                GlobalVariablesList.Add(_namespace.Namespace + "." + var.Variable, (int)currValue);
+                GlobalVariablesList.Add(_namespace.Namespace + "." + var.Variable, currValue);
             }
         }
 

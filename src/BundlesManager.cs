@@ -256,7 +256,7 @@ public class BundlesManager : MonoBehaviour
                 _bundles.Add(_chapter_bundle);
                 // Progress goes by chapter count: with 4 chapters, finishing chapter 2 reports
                 // 0.5.
-                float part = (float)_cur_chapter_n / (float)_last_chapter;
+                float part = (float)_cur_chapter_n / _last_chapter;
                 _lhandler.Invoke(part);
 
                 // A chapter's version is saved only the first time it loads. Later changes go
@@ -294,7 +294,7 @@ public class BundlesManager : MonoBehaviour
             {
                 // Each chapter owns an equal slice of the bar. With 4 chapters, chapter 2 at 50%
                 // reports 0.25 + 0.25 × 0.5 = 0.375.
-                float part = (((float)(_cur_chapter_n - 1) / (float)_last_chapter)) + (((1f / (float)_last_chapter)) * _p);
+                float part = (((float)(_cur_chapter_n - 1) / _last_chapter)) + (((1f / _last_chapter)) * _p);
                 _lhandler.Invoke(part);
             }, _err_handler);
     }

@@ -64,7 +64,7 @@ public class ChoiceEntryWithPrice : ChoiceEntry
                     if (item.Key == val_str)
                     {
                         found_index = iter;
-                        PriceValue = (int)item.Value;
+                        PriceValue = item.Value;
                         break;
                     }
                     iter++;

@@ -138,7 +138,7 @@ public class GameController : MonoBehaviour
 
                 WriteTimeSinceLaunchInConsole("5");
                 KeysC.Init();
-                KeysC.CheckKeysCount((int)DataC.Keys, 0, true);
+                KeysC.CheckKeysCount(DataC.Keys, 0, true);
 
                 BOffersC.Init(DataC.Data.OffersData);
 
@@ -311,7 +311,7 @@ public class GameController : MonoBehaviour
     public void UpdateGameStateAfterCloudDataLoaded()
     {
         Debug.Log("UpdateGameStateAfterCloudDataLoaded");
-        KeysC.CheckKeysCount((int)DataC.Keys, 0, true);
+        KeysC.CheckKeysCount(DataC.Keys, 0, true);
         ShopInfo.UpdateSubscriptionState(ShopInfo.GetVIPSubscriptionState());
 
         BookC.CloseBook(true);

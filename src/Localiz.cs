@@ -44,7 +44,7 @@ public static class Localiz
 		string txt = string.Empty;
 		if (mins >= 60)
 		{
-			int hours = (int)(mins / 60);
+			int hours = mins / 60;
 			mins %= 60;
 			txt = string.Format("{0:00}:{1:00}:{2:00}", hours, mins, seconds);
 		}

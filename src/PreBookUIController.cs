@@ -220,7 +220,7 @@ public class PreBookUIController : MonoBehaviour
 		else
 		{
 			GC.DataC.ChangeCurrencies(0, -1, true);
-			KeysController.Instance.CheckKeysCount((int)GC.DataC.Keys);
+			KeysController.Instance.CheckKeysCount(GC.DataC.Keys);
 		}
 
 		GC.MenuUI.UpdateTopBlockCurrencies();
