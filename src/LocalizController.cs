@@ -154,9 +154,9 @@ public class LocalizController : MonoBehaviour
 	//
 	public string GetShopItemName(EShopSection _secion, int _id)
 	{
-		// Section 0 reads the diamond names and any other section reads the key names; each is a
+		// The Diamonds section reads the diamond names and any other section the key names; each is a
 		// comma-separated list indexed by _id.
-		string[] names_arr = GeneralDict[((int)_secion == 0) ? "ShopDiamondsItemsNames" : "ShopKeysItemsNames"].Split(',');
+		string[] names_arr = GeneralDict[(_secion == EShopSection.Diamonds) ? "ShopDiamondsItemsNames" : "ShopKeysItemsNames"].Split(',');
 		return names_arr[_id];
 	}
 }

@@ -1584,7 +1584,7 @@ public class UIBookInfo : MonoBehaviour
             text1 += string.Format(Localiz.G("DontEnoughTicketsText"), _left_button_font_size);
 
             if (GameController.GetPlatform() == RuntimePlatform.Android
-                && (int)AB_Controller.GetABAndroidRecoveringKeysDuration() == 0)
+                && AB_Controller.GetABAndroidRecoveringKeysDuration() == AB_AndroidRecoveringKeysDurationValues.D3Hours)
             {
                 text1 += Localiz.G("DontEnoughTicketsExplanation");
             }
